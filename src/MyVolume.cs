@@ -230,7 +230,7 @@ namespace MyVolume
                 try
                 {
                     // Uses the same condition as saveVolume to pick VolumeHandler; otherwise the
-                    // system mixer is set.
+                    // system mixer is set, here and in the fallback below.
                     if (externalVolume || learningMode)
                     {
                         getVolumHandler().Volume = (Convert.ToInt32(reader.GetValue(currentChannel, "Volume")));
@@ -246,7 +246,14 @@ namespace MyVolume
                     // Reached when the value read for currentChannel cannot be parsed as an
                     // integer, for example a source never saved; the startup volume is applied
                     // instead.
-                    getVolumHandler().Volume = (Convert.ToInt32(reader.GetValue("Default", "Volume")));
+                    if (externalVolume || learningMode)
+                    {
+                        getVolumHandler().Volume = (Convert.ToInt32(reader.GetValue("Default", "Volume")));
+                    }
+                    else
+                    {
+                        mixer.Volume = (Convert.ToInt32(reader.GetValue("Default", "Volume")));
+                    }
                     Log.Debug("MyVolume: load volume failed, set volume to init volume ...still learning :-)");
                 }
             }
