@@ -8,6 +8,7 @@
  * tick runs a thread that falls back to Default only if no playback started in the meantime.
  */
 using System;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 using MediaPortal.Configuration;
@@ -309,6 +310,7 @@ namespace MyVolume
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void onPlayerStarted(g_Player.MediaType type, string filename)
         {
             playerStarted = true;
@@ -389,6 +391,8 @@ namespace MyVolume
             myVolumeThread.Start();
         }
 
+        // Synchronized with onPlayerStarted, so a restart during the delay isn't overwritten by Default.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void run()
         {
             Log.Debug("MyVolume: playerStarted: " + playerStarted);
