@@ -136,8 +136,7 @@ namespace MyVolume
                 initVolume = mixer.Volume;
             }
 
-            Timer timer = new Timer {Interval = stopDelay};
-            delayTimerStop = timer;
+            delayTimerStop = new Timer {Interval = stopDelay};
             delayTimerStop.Tick += delayStop;
 
 
@@ -414,8 +413,7 @@ namespace MyVolume
         {
             // Local paths such as C:\rec.ts give IsFile true and http URLs give false, which is
             // how streams are told apart.
-            Uri uri = new Uri(url);
-            return uri;
+            return new Uri(url);
         }
     }
 }
