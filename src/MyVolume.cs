@@ -129,7 +129,7 @@ namespace MyVolume
             mixer = new Mixer();
             if (externalVolume)
             {
-                initVolume = getVolumHandler().Volume;
+                initVolume = getVolumeHandler().Volume;
             }
             else
             {
@@ -142,11 +142,11 @@ namespace MyVolume
 
             try
             {
-                using (Settings reader = new Settings(Config.GetFile(Config.Dir.Config, "MyVolume.xml"), false))
+                using (Settings writer = new Settings(Config.GetFile(Config.Dir.Config, "MyVolume.xml"), false))
                 {
                     // Overwrites the Default section on every startup, so the fallback is always
                     // the volume at launch.
-                    reader.SetValue("Default", "Volume", initVolume);
+                    writer.SetValue("Default", "Volume", initVolume);
                 }
             }
             catch (Exception ex)
@@ -165,7 +165,7 @@ namespace MyVolume
             Log.Debug("MyVolume: Start()");
         }
 
-        private static VolumeHandler getVolumHandler()
+        private static VolumeHandler getVolumeHandler()
         {
             return VolumeHandler.Instance;
         }
@@ -195,7 +195,7 @@ namespace MyVolume
 
         private void saveVolume(int volume)
         {
-            using (Settings reader = new Settings(Config.GetFile(Config.Dir.Config, "MyVolume.xml"), false))
+            using (Settings writer = new Settings(Config.GetFile(Config.Dir.Config, "MyVolume.xml"), false))
             {
                 try
                 {
@@ -204,7 +204,7 @@ namespace MyVolume
                     // whatever sections already exist.
                     if (externalVolume || learningMode)
                     {
-                        reader.SetValue(currentChannel, "Volume", volume);
+                        writer.SetValue(currentChannel, "Volume", volume);
                         Log.Debug("MyVolume: Volume saved for {0}!", currentChannel);
                     }
                 }
@@ -233,7 +233,7 @@ namespace MyVolume
                     // system mixer is set, here and in the fallback below.
                     if (externalVolume || learningMode)
                     {
-                        getVolumHandler().Volume = (Convert.ToInt32(reader.GetValue(currentChannel, "Volume")));
+                        getVolumeHandler().Volume = (Convert.ToInt32(reader.GetValue(currentChannel, "Volume")));
                     }
                     else
                     {
@@ -248,7 +248,7 @@ namespace MyVolume
                     // instead.
                     if (externalVolume || learningMode)
                     {
-                        getVolumHandler().Volume = (Convert.ToInt32(reader.GetValue("Default", "Volume")));
+                        getVolumeHandler().Volume = (Convert.ToInt32(reader.GetValue("Default", "Volume")));
                     }
                     else
                     {
@@ -267,7 +267,7 @@ namespace MyVolume
                     Log.Debug("MyVolume: volume changed");
                     // Saves VolumeHandler's current level under whatever currentChannel is at that
                     // moment.
-                    saveVolume(getVolumHandler().Volume);
+                    saveVolume(getVolumeHandler().Volume);
                     break;
             }
         }

@@ -269,18 +269,18 @@ namespace MyVolume
 
         private void btnSaveClose_Click(object sender, EventArgs e)
         {
-            using (Settings reader = new Settings(Config.GetFile(Config.Dir.Config, "MyVolume.xml"), false))
+            using (Settings writer = new Settings(Config.GetFile(Config.Dir.Config, "MyVolume.xml"), false))
             {
                 try
                 {
                     // Stored as the spinner's decimal value, which the plugin reads back with
                     // Convert.ToInt32 as the timer interval in milliseconds.
-                    reader.SetValue("Config", "delay on stop", numericUpDownStop.Value);
+                    writer.SetValue("Config", "delay on stop", numericUpDownStop.Value);
                     // True means the external receiver, and the plugin then drives VolumeHandler
                     // instead of the mixer.
-                    reader.SetValue("Config", "Master Volume External", rbtnReceiver.Checked);
-                    reader.SetValue("Config", "learning mode", chkboxLearningMode.Checked);
-                    reader.SetValue("Config", "consider streams", chkboxStream.Checked);
+                    writer.SetValue("Config", "Master Volume External", rbtnReceiver.Checked);
+                    writer.SetValue("Config", "learning mode", chkboxLearningMode.Checked);
+                    writer.SetValue("Config", "consider streams", chkboxStream.Checked);
                     Log.Debug("MyVolume: Config saved!");
                 }
                 catch (Exception ex)
